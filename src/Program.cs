@@ -59,7 +59,7 @@ namespace PHMDataFileGeneration
                         Directory.CreateDirectory(destinationFolder);
                     }
 
-                    using (var sw = new StreamWriter(destinationFolder + "\\log.txt", true))
+                    using (var sw = new StreamWriter(Path.Combine(destinationFolder, "log.txt"), true))
                     {
                         sw.Write("Unable to Convert file because" + ex.Message + "\r\n");
                     }
@@ -87,7 +87,7 @@ namespace PHMDataFileGeneration
                         Directory.CreateDirectory(destinationFolder);
                     }
 
-                    using (var sw = new StreamWriter(destinationFolder + "\\log.txt", true))
+                    using (var sw = new StreamWriter(Path.Combine(destinationFolder, "log.txt"), true))
                     {
                         sw.Write("Unable to Convert file:" + args[0] + " - " + ex.Message + "\r\n");
                     }
@@ -111,14 +111,14 @@ namespace PHMDataFileGeneration
 
             if (result != "Success")
             {
-                using (var sw = new StreamWriter(destinationFolder + "\\log.txt", true))
+                using (var sw = new StreamWriter(Path.Combine(destinationFolder, "log.txt"), true))
                 {
                     sw.Write("Unable to Convert file:" + fileName + " - " + result + "\r\n");
                 }
             }
             else
             {
-                using (var sw = new StreamWriter(destinationFolder + "\\log.txt", true))
+                using (var sw = new StreamWriter(Path.Combine(destinationFolder, "log.txt"), true))
                 {
                     sw.Write("Successfully Converted file:" + fileName + "\r\n");
                 }
