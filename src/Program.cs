@@ -41,13 +41,11 @@ namespace PHMDataFileGeneration
 
                     
                     // Execute the converter method for each file
-                    foreach (string result in files.Select(file => dataConverter.Convert(file, destinationFolder, channelGroupList, destinationFormat) + ":" + file))
+                    foreach (var result in files.Select(file => (Message: dataConverter.Convert(file, destinationFolder, channelGroupList, destinationFormat), File: file)))
                     {
-                        string s = result;
                         // Check the result of each file conversion.  If it is success, log it.  Otherwise log the file name
                         // and error message from the conversion routine.
-                        string[] results = s.Split(new[] { ':' }, 2);
-                        LogMessage(results[0], results[1]);
+                        LogMessage(result.Message, result.File);
                     }
                 }
                 catch (Exception ex)

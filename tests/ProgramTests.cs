@@ -34,19 +34,23 @@ namespace PHMDataFileGeneration.Tests
         [Fact]
         public void FolderRunConvertsEachDataFileAndLogsIt()
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
+            // Paths hold a colon, as on Windows.
+            string folder = Directory.CreateTempSubdirectory("C:").FullName;
             string source = Directory.CreateDirectory(Path.Combine(folder, "Source")).FullName;
             File.WriteAllText(Path.Combine(source, "run1.tdf"), Tdf);
             WriteBin(Path.Combine(source, "run2.BIN"));
             File.WriteAllText(Path.Combine(source, "notes.txt"), Tdf);
+            File.WriteAllText(Path.Combine(source, "run3.tdf"), Tdf);
+            string destination = Path.Combine(folder, "Destination");
+            string taken = Directory.CreateDirectory(Path.Combine(destination, "run3_Spindle.csv")).FullName;
 
             Run(folder);
 
-            string destination = Path.Combine(folder, "Destination");
             Assert.Equal(new[] { "Power,Torque", "1.5,20" }, File.ReadAllLines(Path.Combine(destination, "run1_Spindle.csv")));
             Assert.Equal(new[] { "Rate", "0.5", "-2" }, File.ReadAllLines(Path.Combine(destination, "run2_Feed.csv")));
             Assert.Equal(3, Directory.GetFiles(destination).Length);
-            Assert.Equal(new[] { "Successfully Converted file:Source/run1.tdf", "Successfully Converted file:Source/run2.BIN" },
+            Assert.Equal(new[] { "Successfully Converted file:Source/run1.tdf", "Successfully Converted file:Source/run2.BIN",
+                "Unable to Convert file:Source/run3.tdf - Access to the path '" + taken + "' is denied." },
                 File.ReadAllLines(Path.Combine(destination, "log.txt")).Order());
         }
 

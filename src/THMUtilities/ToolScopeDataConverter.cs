@@ -14,8 +14,7 @@ namespace THMUtilities
     {
         /// <summary>
         /// Writes each group of sourceFile named in channelGroupFilters into destinationFolder.
-        /// Returns "Success", or else the reason; reasons worded here hold no colon because the
-        /// folder run splits the result at its first one.
+        /// Returns "Success", or else the reason.
         /// </summary>
         public string Convert(string sourceFile, string destinationFolder, List<string> channelGroupFilters, string destinationFormat)
         {
