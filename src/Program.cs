@@ -41,11 +41,11 @@ namespace PHMDataFileGeneration
 
                     
                     // Execute the converter method for each file
-                    foreach (var result in files.Select(file => (Message: dataConverter.Convert(file, destinationFolder, channelGroupList, destinationFormat), File: file)))
+                    foreach (var file in files)
                     {
                         // Check the result of each file conversion.  If it is success, log it.  Otherwise log the file name
                         // and error message from the conversion routine.
-                        LogMessage(result.Message, result.File);
+                        LogMessage(dataConverter.Convert(file, destinationFolder, channelGroupList, destinationFormat), file);
                     }
                 }
                 catch (Exception ex)
